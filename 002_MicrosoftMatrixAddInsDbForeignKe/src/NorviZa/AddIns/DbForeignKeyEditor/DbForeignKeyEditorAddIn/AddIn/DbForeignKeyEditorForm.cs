@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.Matrix.Core.Plugins;
-using Microsoft.Matrix.Packages.DBAdmin;
+using DBEngine = Microsoft.Matrix.Packages.DBAdmin.DBEngine;
 using Microsoft.Matrix.UIComponents;
 
 using DBTable = Microsoft.Matrix.Packages.DBAdmin.DBEngine.Table;
@@ -712,7 +712,7 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor
 		private void CreateKey()
 		{
 			DBEngine.Key newKey = new Microsoft.Matrix.Packages.DBAdmin.DBEngine.Key(this.table);
-			newKey.KeyType = DBEngine.KeyType.Foreign;
+			newKey.KeyType = DBEngine.KeyType.ForeignKey;
 			newKey.ReferencedTableName = (string)this.primaryTableComboBox.SelectedItem;
 			newKey.ReferencedColumns.Add((string)this.relatedTableFieldComboBox.SelectedItem, (string)this.primaryTableFieldComboBox.SelectedItem);
 
@@ -768,7 +768,7 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor
 
 				foreach (DBEngine.Key key in keys)
 				{
-					if (key.KeyType == DBEngine.KeyType.Foreign &&
+					if (key.KeyType == DBEngine.KeyType.ForeignKey &&
 						key.Name == (string)this.foreignKeysComboBox.SelectedItem)
 					{
 						selectedKey = key;
@@ -791,7 +791,7 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor
 
 		private bool IsValidForeignKey(DBEngine.Key key)
 		{
-			return key.KeyType == DBEngine.KeyType.Foreign && key.ReferencedColumns.Count == 1;
+			return key.KeyType == DBEngine.KeyType.ForeignKey && key.ReferencedColumns.Count == 1;
 		}
 		
 		#endregion
