@@ -28,9 +28,10 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor.Tests
 
 		#region Tests
 
+		public static readonly TheoryData<string> AddIns = new TheoryData<string> { "DbForeignKeyEditor", "DbForeignKeyEditor.ja" };
+
 		[Theory]
-		[InlineData("DbForeignKeyEditor")]
-		[InlineData("DbForeignKeyEditor.ja")]
+		[MemberData(nameof(AddIns))]
 		public void OpenOnTableListsItsSingleColumnForeignKeys(string addIn)
 		{
 			RunEditor(addIn, "orders", delegate(Form form)
@@ -40,6 +41,153 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor.Tests
 				AssertShows(form, "orders_customer_fk", "customers", "customer_id", "id");
 				Assert.Equal(new[] { "customers", "orders", "products", "regions" }, Items(form, "_primaryTableComboBox"));
 				Assert.Equal(new[] { "id", "customer_id", "product_sku", "seller_id", "region_code", "region_country" }, Items(form, "_relatedTableFieldComboBox"));
+			});
+		}
+
+		[Theory]
+		[MemberData(nameof(AddIns))]
+		public void RefusedWithoutTable(string addIn)
+		{
+			Assert.False(RunEditor(addIn, null, null));
+			Assert.Contains("DbForeignKeyEditor", _uiService.Errors.Single());
+		}
+
+		[Theory]
+		[MemberData(nameof(AddIns))]
+		public void BrowseShowsChosenKey(string addIn)
+		{
+			RunEditor(addIn, "orders", delegate(Form form)
+			{
+				Choose(form, "_foreignKeysComboBox", "orders_product_fk");
+
+				AssertShows(form, "orders_product_fk", "products", "product_sku", "sku");
+				Assert.Equal(new[] { "id", "sku" }, Items(form, "_primaryTableFieldComboBox"));
+			});
+		}
+
+		[Theory]
+		[MemberData(nameof(AddIns))]
+		public void NewCreatesKey(string addIn)
+		{
+			RunEditor(addIn, "orders", delegate(Form form)
+			{
+				SaveNewKey(form, "customers", "id", "seller_id");
+
+				Assert.Equal(new[] { CustomerKey, ProductKey, RegionKey, SellerKey }, ForeignKeys("orders"));
+				Assert.Equal(new[] { "orders_customer_fk", "orders_product_fk", "orders_seller_id_fkey" }, Items(form, "_foreignKeysComboBox"));
+				AssertShows(form, "orders_seller_id_fkey", "customers", "seller_id", "id");
+				AssertViewMode(form);
+			});
+		}
+
+		[Theory]
+		[MemberData(nameof(AddIns))]
+		public void NewWithFieldLeftEmptyIsNotSaved(string addIn)
+		{
+			RunEditor(addIn, "products", delegate(Form form)
+			{
+				Click(form, "_newForeignKeyButton");
+
+				Assert.Equal("Db Foreign Key Editor", Answer(DialogResult.OK, delegate { Click(form, "_saveForeignKeyButton"); }));
+				Assert.Empty(ForeignKeys("products"));
+				Assert.Empty(Items(form, "_foreignKeysComboBox"));
+			});
+		}
+
+		[Theory]
+		[MemberData(nameof(AddIns))]
+		public void NewRefusedByDatabaseIsReported(string addIn)
+		{
+			RunEditor(addIn, "orders", delegate(Form form)
+			{
+				SaveNewKey(form, "customers", "code", "seller_id");
+
+				Assert.Single(_uiService.Errors);
+				Assert.Equal(new[] { CustomerKey, ProductKey, RegionKey }, ForeignKeys("orders"));
+				Assert.Equal(new[] { "orders_customer_fk", "orders_product_fk" }, Items(form, "_foreignKeysComboBox"));
+			});
+		}
+
+		[Theory]
+		[MemberData(nameof(AddIns))]
+		public void EditReplacesKey(string addIn)
+		{
+			RunEditor(addIn, "orders", delegate(Form form)
+			{
+				Click(form, "_editForeignKeyButton");
+				Choose(form, "_relatedTableFieldComboBox", "seller_id");
+				Click(form, "_saveForeignKeyButton");
+
+				Assert.Equal(new[] { ProductKey, RegionKey, SellerKey }, ForeignKeys("orders"));
+				Assert.Equal(new[] { "orders_product_fk", "orders_seller_id_fkey" }, Items(form, "_foreignKeysComboBox"));
+				AssertShows(form, "orders_seller_id_fkey", "customers", "seller_id", "id");
+				AssertViewMode(form);
+			});
+		}
+
+		[Theory]
+		[MemberData(nameof(AddIns))]
+		public void DeleteDropsKeyWhenAnsweredYes(string addIn)
+		{
+			RunEditor(addIn, "orders", delegate(Form form)
+			{
+				Assert.NotNull(Answer(DialogResult.No, delegate { Click(form, "_deleteForeignKeyButton"); }));
+				Assert.Equal(new[] { CustomerKey, ProductKey, RegionKey }, ForeignKeys("orders"));
+				Assert.Equal(new[] { "orders_customer_fk", "orders_product_fk" }, Items(form, "_foreignKeysComboBox"));
+
+				Assert.NotNull(Answer(DialogResult.Yes, delegate { Click(form, "_deleteForeignKeyButton"); }));
+				Assert.Equal(new[] { ProductKey, RegionKey }, ForeignKeys("orders"));
+				Assert.Equal(new[] { "orders_product_fk" }, Items(form, "_foreignKeysComboBox"));
+				AssertShows(form, "orders_product_fk", "products", "product_sku", "sku");
+
+				Answer(DialogResult.Yes, delegate { Click(form, "_deleteForeignKeyButton"); });
+				Assert.Equal(new[] { RegionKey }, ForeignKeys("orders"));
+				Assert.Empty(Items(form, "_foreignKeysComboBox"));
+				Assert.False(Find<GroupBox>(form, "_foreignKeyPropertiesGroupBox").Enabled);
+				Assert.False(Find<Button>(form, "_deleteForeignKeyButton").Enabled);
+
+				Click(form, "_newForeignKeyButton");
+				Assert.True(Find<Button>(form, "_saveForeignKeyButton").Visible);
+			});
+		}
+
+		[Theory]
+		[MemberData(nameof(AddIns))]
+		public void CancelPutsBackSelectedKey(string addIn)
+		{
+			RunEditor(addIn, "orders", delegate(Form form)
+			{
+				Choose(form, "_foreignKeysComboBox", "orders_product_fk");
+				Click(form, "_editForeignKeyButton");
+				Choose(form, "_primaryTableComboBox", "customers");
+				Choose(form, "_relatedTableFieldComboBox", "seller_id");
+				Click(form, "_cancelForeignKeyEditButton");
+
+				AssertShows(form, "orders_product_fk", "products", "product_sku", "sku");
+				AssertViewMode(form);
+
+				Click(form, "_newForeignKeyButton");
+				Click(form, "_cancelForeignKeyEditButton");
+
+				AssertShows(form, "orders_product_fk", "products", "product_sku", "sku");
+				AssertViewMode(form);
+				Assert.Equal(new[] { CustomerKey, ProductKey, RegionKey }, ForeignKeys("orders"));
+			});
+		}
+
+		[Theory]
+		[MemberData(nameof(AddIns))]
+		public void ClosingWhileEditingAsksFirst(string addIn)
+		{
+			RunEditor(addIn, "orders", delegate(Form form)
+			{
+				Click(form, "_editForeignKeyButton");
+
+				Assert.Equal("Db Foreign Key Editor", Answer(DialogResult.No, form.Close));
+				Assert.True(form.Visible);
+
+				Assert.Equal("Db Foreign Key Editor", Answer(DialogResult.Yes, form.Close));
+				Assert.False(form.Visible);
 			});
 		}
 
@@ -122,7 +270,8 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor.Tests
 					}
 					finally
 					{
-						Answer(DialogResult.Yes, form.Close);
+						if (form.Visible)
+							Answer(DialogResult.Yes, form.Close);
 					}
 				};
 				timer.Start();
@@ -166,6 +315,38 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor.Tests
 			return caption;
 		}
 
+		static void Click(Form form, string buttonName)
+		{
+			Button button = Find<Button>(form, buttonName);
+
+			Assert.True(button.Visible && button.Enabled, buttonName + " cannot be clicked.");
+			button.PerformClick();
+		}
+
+		static void Choose(Form form, string comboBoxName, string item)
+		{
+			ComboBox comboBox = Find<ComboBox>(form, comboBoxName);
+
+			Assert.True(comboBox.Enabled, comboBoxName + " cannot be chosen from.");
+			comboBox.SelectedItem = item;
+		}
+
+		static void SaveNewKey(Form form, string primaryTable, string primaryTableField, string field)
+		{
+			Click(form, "_newForeignKeyButton");
+			Choose(form, "_primaryTableComboBox", primaryTable);
+			Choose(form, "_primaryTableFieldComboBox", primaryTableField);
+			Choose(form, "_relatedTableFieldComboBox", field);
+			Click(form, "_saveForeignKeyButton");
+		}
+
+		static void AssertViewMode(Form form)
+		{
+			Assert.True(Find<Button>(form, "_editForeignKeyButton").Visible);
+			Assert.False(Find<Button>(form, "_saveForeignKeyButton").Visible);
+			Assert.True(Find<ComboBox>(form, "_foreignKeysComboBox").Enabled);
+		}
+
 		static T Find<T>(Form form, string name) where T : Control
 		{
 			return (T) form.Controls.Find(name, true).Single();
@@ -187,6 +368,11 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor.Tests
 		#endregion
 
 		#region Private Fields
+
+		const string CustomerKey = "orders_customer_fk FOREIGN KEY (customer_id) REFERENCES customers(id)";
+		const string ProductKey = "orders_product_fk FOREIGN KEY (product_sku) REFERENCES products(sku)";
+		const string RegionKey = "orders_region_fk FOREIGN KEY (region_code, region_country) REFERENCES regions(code, country)";
+		const string SellerKey = "orders_seller_id_fkey FOREIGN KEY (seller_id) REFERENCES customers(id)";
 
 		RecordingUIService _uiService = new RecordingUIService();
 

@@ -33,8 +33,8 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor
 
 		private void OnCancelForeignKeyEditButtonClick(object sender, EventArgs e)
 		{
-			OnForeignKeysComboBoxSelectedIndexChanged(null, EventArgs.Empty);
 			SetEditMode(EditMode.None);
+			OnForeignKeysComboBoxSelectedIndexChanged(null, EventArgs.Empty);
 		}
 
 		private void OnDeleteForeignKeyButtonClick(object sender, System.EventArgs e)

@@ -334,8 +334,8 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor
 
 		private void OnCancelForeignKeyEditButtonClick(object sender, EventArgs e)
 		{
-			OnForeignKeysComboBoxSelectedIndexChanged(null, new EventArgs());
 			SetEditMode(EditMode.None);
+			OnForeignKeysComboBoxSelectedIndexChanged(null, new EventArgs());
 		}
 
 		#endregion
