@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.Design;
 using System.Reflection;
-using System.Windows.Forms;
 
 using Microsoft.Matrix.Core.Plugins;
 using Microsoft.Matrix.Packages.DBAdmin.DBEngine;
@@ -25,8 +24,6 @@ namespace Microsoft.Matrix.AddIns.Example
 				Console.Error.WriteLine("usage: example <add-in assembly> <connection string> [table]");
 				return 2;
 			}
-
-			Application.EnableVisualStyles();
 
 			RunAddIn(args[0], args[1], args.Length > 2 ? args[2] : null, new MxUIService());
 			return 0;
