@@ -29,7 +29,7 @@ namespace Microsoft.Matrix.Packages.DBAdmin.DBEngine
 			get
 			{
 				if (_columns == null)
-					Refresh();
+					ReadColumns();
 
 				return _columns;
 			}
@@ -40,7 +40,7 @@ namespace Microsoft.Matrix.Packages.DBAdmin.DBEngine
 			get
 			{
 				if (_keys == null)
-					Refresh();
+					ReadKeys();
 
 				return _keys;
 			}
@@ -68,6 +68,16 @@ namespace Microsoft.Matrix.Packages.DBAdmin.DBEngine
 
 		public void Refresh()
 		{
+			ReadColumns();
+			ReadKeys();
+		}
+
+		#endregion
+
+		#region Private Methods
+
+		void ReadColumns()
+		{
 			ArrayList columns = new ArrayList();
 
 			using (NpgsqlCommand command = _database.CreateCommand(ColumnsQuery, _name))
@@ -77,6 +87,11 @@ namespace Microsoft.Matrix.Packages.DBAdmin.DBEngine
 					columns.Add(new Column(reader.GetString(0)));
 			}
 
+			_columns = columns;
+		}
+
+		void ReadKeys()
+		{
 			ArrayList keys = new ArrayList();
 			Key key = null;
 
@@ -98,13 +113,8 @@ namespace Microsoft.Matrix.Packages.DBAdmin.DBEngine
 				}
 			}
 
-			_columns = columns;
 			_keys = keys;
 		}
-
-		#endregion
-
-		#region Private Methods
 
 		static KeyType GetKeyType(string constraintType)
 		{
