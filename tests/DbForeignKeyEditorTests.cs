@@ -82,6 +82,18 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor.Tests
 
 		[Theory]
 		[MemberData(nameof(AddIns))]
+		public void NewShowsSavedPrimaryTableFieldThatIsNotTheFirst(string addIn)
+		{
+			RunEditor(addIn, "customers", delegate(Form form)
+			{
+				SaveNewKey(form, "products", "sku", "code");
+
+				AssertShows(form, "customers_code_fkey", "products", "code", "sku");
+			});
+		}
+
+		[Theory]
+		[MemberData(nameof(AddIns))]
 		public void NewWithFieldLeftEmptyIsNotSaved(string addIn)
 		{
 			RunEditor(addIn, "products", delegate(Form form)

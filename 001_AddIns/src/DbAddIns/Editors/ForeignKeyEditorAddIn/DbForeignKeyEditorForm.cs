@@ -291,8 +291,8 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor
 
 					CreateKey();
 
-					OnForeignKeysComboBoxSelectedIndexChanged(null, EventArgs.Empty);
 					SetEditMode(EditMode.None);
+					OnForeignKeysComboBoxSelectedIndexChanged(null, EventArgs.Empty);
 				}
 				catch (Exception ex)
 				{

@@ -647,9 +647,9 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor
 					this.table.Database.Connect();
 
 					CreateKey();
-					OnForeignKeysComboBoxSelectedIndexChanged(null, new EventArgs());
-
 					SetEditMode(EditMode.None);
+
+					OnForeignKeysComboBoxSelectedIndexChanged(null, new EventArgs());
 				}
 				catch (Exception exception)
 				{
