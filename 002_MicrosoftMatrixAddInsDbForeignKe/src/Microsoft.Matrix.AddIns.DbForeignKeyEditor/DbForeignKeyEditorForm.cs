@@ -320,9 +320,7 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor
 		{
 			get
 			{
-				IMxUIService service = (IMxUIService)ServiceProvider.GetService(typeof(IMxUIService));
-
-				return service;
+				return (IMxUIService)ServiceProvider.GetService(typeof(IMxUIService));
 			}
 		}
 
@@ -580,9 +578,9 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor
 			{
 				this.table.Database.Connect();
 
-				DBEngine.Table table = this.table.Database.Tables[(string)this.primaryTableComboBox.SelectedItem];
+				DBEngine.Table primaryTable = this.table.Database.Tables[(string)this.primaryTableComboBox.SelectedItem];
 
-				if (table == null)
+				if (primaryTable == null)
 				{
 					MessageBox.Show("この外部キーの主テーブルが見つかりませんでした。", "外部キーエラー");
 					return;
@@ -590,7 +588,7 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor
 
 				this.primaryTableFieldComboBox.Items.Clear();
 
-				foreach (DBEngine.Column column in table.Columns)
+				foreach (DBEngine.Column column in primaryTable.Columns)
 				{
 					this.primaryTableFieldComboBox.Items.Add(column.Name);
 				}
@@ -711,7 +709,7 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor
 		/// </summary>
 		private void CreateKey()
 		{
-			DBEngine.Key newKey = new Microsoft.Matrix.Packages.DBAdmin.DBEngine.Key(this.table);
+			DBEngine.Key newKey = new DBEngine.Key(this.table);
 			newKey.KeyType = DBEngine.KeyType.ForeignKey;
 			newKey.ReferencedTableName = (string)this.primaryTableComboBox.SelectedItem;
 			newKey.ReferencedColumns.Add((string)this.relatedTableFieldComboBox.SelectedItem, (string)this.primaryTableFieldComboBox.SelectedItem);
@@ -728,14 +726,12 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor
 
 			this.table.Refresh();
 
-			int index;
-
 			foreach (DBEngine.Key key in this.table.Keys)
 			{
 				if (IsValidForeignKey(key) &&
 					!this.foreignKeysComboBox.Items.Contains(key.Name))
 				{
-					index = this.foreignKeysComboBox.Items.Add(key.Name);
+					int index = this.foreignKeysComboBox.Items.Add(key.Name);
 
 					if (!autoSelect)
 					{
@@ -764,9 +760,7 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor
 			{
 				DBEngine.Key selectedKey = null;
 
-				System.Collections.ICollection keys = this.table.Keys;
-
-				foreach (DBEngine.Key key in keys)
+				foreach (DBEngine.Key key in this.table.Keys)
 				{
 					if (key.KeyType == DBEngine.KeyType.ForeignKey &&
 						key.Name == (string)this.foreignKeysComboBox.SelectedItem)
