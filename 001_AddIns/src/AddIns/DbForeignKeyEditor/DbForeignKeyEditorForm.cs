@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 
@@ -623,20 +622,19 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor
 
 			try
 			{
-				Key beforeEdit = null;
-				ICollection keys = _table.Keys;
+				Key selectedKey = null;
 
-				foreach (Key key in keys)
+				foreach (Key key in _table.Keys)
 				{
 					if (key.KeyType == KeyType.ForeignKey &&
 						key.Name == (string) _foreignKeysComboBox.SelectedItem)
 					{
-						beforeEdit = key;
+						selectedKey = key;
 						break;
 					}
 				}
 
-				return beforeEdit;
+				return selectedKey;
 			}
 			catch (Exception ex)
 			{
