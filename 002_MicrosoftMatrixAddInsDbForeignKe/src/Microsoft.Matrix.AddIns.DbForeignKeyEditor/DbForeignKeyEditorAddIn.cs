@@ -10,7 +10,7 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor
             "Plugin Author",
             "author@mail.example"
            )]
-    public class DbForeignKeyEditorAddIn : Microsoft.Matrix.Core.Plugins.DocumentAddIn
+    public class DbForeignKeyEditorAddIn : DocumentAddIn
     {
         #region Protected Methods (1) 
 
@@ -19,15 +19,15 @@ namespace Microsoft.Matrix.AddIns.DbForeignKeyEditor
         /// </summary>
         protected override AddInForm CreateAddInForm()
         {
-            TableDocument table = Document as TableDocument;
-            if (table == null)
+            TableDocument tableDocument = Document as TableDocument;
+            if (tableDocument == null)
             {
                 IMxUIService messageService = (IMxUIService)ServiceProvider.GetService(typeof(IMxUIService));
                 messageService.ReportError("アドイン「DbForeignKeyEditor」はテーブルを表示したときにしか利用できません。", "DbForeignKeyEditor", true);
                 return null;
             }
 
-            return new DbForeignKeyEditorForm(this, table.Table);
+            return new DbForeignKeyEditorForm(this, tableDocument.Table);
         }
 
         #endregion Protected Methods 
